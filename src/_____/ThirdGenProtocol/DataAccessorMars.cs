@@ -468,10 +468,11 @@ namespace ThirdGenProtocol
                 int sleepTime = arraysByte[14] + (arraysByte[15] << 8);
                 int timeout = arraysByte[16] + (arraysByte[17] << 8);
                 int afterTimeout = arraysByte[18] + (arraysByte[19] << 8);
-                if ((afterTimeout & 0x80) != 0x80)
+                if ((afterTimeout & 0x8000) != 0x8000)
                 {
                     afterTimeout = 0;
                 }
+                afterTimeout &= 0x7FFF;
 
                 data.Add(new PackageRequestV3
                 {

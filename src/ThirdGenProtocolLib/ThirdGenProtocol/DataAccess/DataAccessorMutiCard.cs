@@ -14,6 +14,7 @@ using SI.ControllerNetworkLayer;
 using SI.ControllerMode.EquipmentSearch;
 using Newtonsoft.Json;
 using SI.ControllerMode;
+using Singleton;
 using ThirdGenProtocolLib.Common;
 
 namespace ThirdGenProtocolLib
