@@ -54,7 +54,7 @@ namespace Stubs
                     CardWrite w = writes[i];
                     if (w.Controller == controller && w.Address == address && Covers(w.Sender, sender) && Covers(w.Output, output) && Covers(w.ScanIndex, scanIndex) && Covers(w.SubCard, subCard))
                     {
-                        if (length < 0 || w.Data.Length < length)
+                        if (w.Data.Length < length)
                         {
                             return null;
                         }
@@ -83,16 +83,7 @@ namespace Stubs
         /// </summary>
         public static bool PutBinPage(string ip, string binBase64)
         {
-            byte[] page;
-            try
-            {
-                page = Convert.FromBase64String(binBase64 ?? "");
-            }
-            catch (FormatException)
-            {
-                return false;
-            }
-
+            byte[] page = Convert.FromBase64String(binBase64);
             if (page.Length < 64 || Encoding.ASCII.GetString(page, 0, 4) != "RCCB" || BitConverter.ToInt32(page, 4) != page.Length)
             {
                 return false;
