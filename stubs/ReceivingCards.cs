@@ -79,7 +79,8 @@ namespace Stubs
         }
 
         /// <summary>
-        /// Checks a bin page and stores each block's data at its address for every card of the controller
+        /// Checks a bin page and stores each block's data at its address for every card of the controller;
+        /// a controller with no address can't be reached
         /// </summary>
         public static bool PutBinPage(string ip, string binBase64)
         {
@@ -97,7 +98,10 @@ namespace Stubs
 
             foreach (PackageRequestV3 block in blocks)
             {
-                Write(ip, block.ScanboardAddr, Any, Any, Any, Any, block.DataThree);
+                if (!Write(ip, block.ScanboardAddr, Any, Any, Any, Any, block.DataThree))
+                {
+                    return false;
+                }
             }
             return true;
         }

@@ -45,13 +45,14 @@ namespace ThirdGenProtocolLib.Tests
             Assert.Equal(0, page[117] | page[118]);
             Assert.Equal(0xDD, page[131]);
 
-            // one package becomes a page of its own block
+            // one package becomes a page of its own block, and keeps its data
             byte[] data = { 0xAA, 0xBB, 0xCC };
             var single = new PackageRequestV3 { ScanboardAddr = 0x01020304, DataThree = data, SleepTime = 0x0102, Timeout = 0x0304, AfterTimeout = 0x0105 };
-            Assert.Same(single, single.ToBinPackage());
-            Assert.Equal("RCCB", Encoding.ASCII.GetString(single.DataThree, 0, 4));
-            Assert.Equal(99, Int32At(single.DataThree, 4));
-            Assert.Equal(page.Skip(64).Take(35), single.DataThree.Skip(64));
+            byte[] singlePage = single.ToBinPackage().DataThree;
+            Assert.Same(data, single.DataThree);
+            Assert.Equal("RCCB", Encoding.ASCII.GetString(singlePage, 0, 4));
+            Assert.Equal(99, Int32At(singlePage, 4));
+            Assert.Equal(page.Skip(64).Take(35), singlePage.Skip(64));
 
             Assert.Null(new List<PackageRequestV3>().ToBinPackage().DataThree);
         }

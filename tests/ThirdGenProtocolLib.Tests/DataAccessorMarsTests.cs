@@ -33,6 +33,12 @@ namespace ThirdGenProtocolLib.Tests
             Assert.Equal(new byte[] { 4 }, Read(mars, Card(1), address, 1));
             Assert.Null(Read(mars, Card(5), address, 1));
 
+            var unreachable = Card(2);
+            unreachable.ControllerCustomName = "";
+            Select(Card(0), unreachable);
+            ConstValue.Instance.IsCabinetTool = true;
+            Assert.Equal(PackageResult.TIMEOUT, mars.SendData(Package(NewAddress(), 4)));
+
             SelectedEquipmentManager.Instance.IsBroadcast = true;
             address = NewAddress();
             Assert.Equal(PackageResult.SUCCESS, mars.SendData(Package(address, 5)));

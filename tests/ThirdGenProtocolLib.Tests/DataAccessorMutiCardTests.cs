@@ -57,9 +57,17 @@ namespace ThirdGenProtocolLib.Tests
             Assert.Equal(PackageResult.Ok, muti.SendData(Package(address, 7), false, new List<AbstractEquipment> { Card(2, 3) }, true));
             Assert.Equal(new byte[] { 7 }, Read(muti, Card(7, 4), address, 1));
 
+            var unreachable = Card(2, 3);
+            unreachable.IpAddress = "";
+            Assert.Equal(PackageResult.ClientTimeout, muti.SendData(Package(NewAddress(), 1), false, new List<AbstractEquipment> { unreachable }));
+
+            // sent twice, as a retry does: the caller's package keeps its data
             SelectedEquipmentManager.Instance.IsPortMode = true;
             address = NewAddress();
-            Assert.Equal(PackageResult.Ok, muti.SendData(Package(address, 8, 9)));
+            PackageRequestV3 package = Package(address, 8, 9);
+            Assert.Equal(PackageResult.Ok, muti.SendData(package));
+            Assert.Equal(PackageResult.Ok, muti.SendData(package));
+            Assert.Equal(new byte[] { 8, 9 }, package.DataThree);
             Assert.Equal(new byte[] { 8, 9 }, Read(muti, Card(6, 2), address, 2));
         }
 

@@ -7,9 +7,10 @@ namespace ThirdGenProtocolLib.Common
         private static readonly BinPackageThird Operate = new BinPackageThird();
         public static PackageRequestV3 ToBinPackage(this PackageRequestV3 pv3)
         {
-            pv3.DataThree = Operate.GetBinPage(new List<PackageRequestV3>() { pv3 });
+            PackageRequestV3 pbj = new PackageRequestV3();
+            pbj.DataThree = Operate.GetBinPage(new List<PackageRequestV3>() { pv3 });
          
-            return pv3;
+            return pbj;
         }
         public static PackageRequestV3 ToBinPackage(this List<PackageRequestV3> pv3)
         {

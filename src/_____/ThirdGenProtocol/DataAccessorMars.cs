@@ -199,7 +199,7 @@ namespace ThirdGenProtocol
                     }
                     else
                     {
-                        SendPortMode(param);
+                        result = SendPortMode(param);
                     }
                 }
                 else

@@ -289,7 +289,7 @@ namespace ThirdGenProtocolLib
                 }
                 else
                 {
-                    SendBinData(pkg.ToBinPackage(), isPublicDevice, listEquipment, isBroadcast);
+                    result = SendBinData(pkg.ToBinPackage(), isPublicDevice, listEquipment, isBroadcast);
                 }
             }
 
