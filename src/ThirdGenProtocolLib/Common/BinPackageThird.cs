@@ -55,10 +55,10 @@ namespace ThirdGenProtocolLib.Common
                 binArray[5] = (byte)(length >> 8);
                 binArray[6] = (byte)(length >> 0x10);
                 binArray[7] = (byte)(length >> 0x18);
-                ushort packet = CaculateCRC(binArray, 64, length - 64, 0x5555);
+                ushort crc = CaculateCRC(binArray, 64, length - 64, 0x5555);
                
-                binArray[8] = (byte)(packet);
-                binArray[9] = (byte)(packet >> 8);
+                binArray[8] = (byte)(crc);
+                binArray[9] = (byte)(crc >> 8);
                 binArray[10] = (byte)(seqId);
                 binArray[11] = (byte)(seqId >> 8);
             }

@@ -9,14 +9,14 @@ namespace ThirdGenProtocolLib.Common
         {
             return new List<PackageRequestV3>() { pv3 }.ToBinPackage();
         }
-        public static PackageRequestV3 ToBinPackage(this List<PackageRequestV3> pv3)
+        public static PackageRequestV3 ToBinPackage(this List<PackageRequestV3> blocks)
         {
-            PackageRequestV3 pbj = new PackageRequestV3();
+            PackageRequestV3 binPackage = new PackageRequestV3();
            
-            pbj.DataThree = Operate.GetBinPage(pv3);
+            binPackage.DataThree = Operate.GetBinPage(blocks);
         
 
-            return pbj;
+            return binPackage;
         }
     }
 }

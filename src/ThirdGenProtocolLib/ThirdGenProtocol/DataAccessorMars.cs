@@ -112,12 +112,12 @@ namespace ThirdGenProtocol
         /// </summary>
         public PackageResult SendBinData(IPackage iPackage, bool isPublicDevice = true, List<AbstractEquipment> listEquipment = null, bool isBroadcast = false)
         {
-            List<IPackage> listEquipmentTemp = ChangeBinToPackages((iPackage as PackageRequestV3).DataThree);
+            List<IPackage> listPackage = ChangeBinToPackages((iPackage as PackageRequestV3).DataThree);
 
             PackageResult result = PackageResult.TIMEOUT;
             if (SelectedEquipmentManager.Instance.IsPortMode)
             {
-                foreach (IPackage itemPackage in listEquipmentTemp)
+                foreach (IPackage itemPackage in listPackage)
                 {
                     result = SendPortMode(itemPackage as PackageRequestV3);
                     if (result != PackageResult.SUCCESS)
@@ -128,7 +128,7 @@ namespace ThirdGenProtocol
             }
             else
             {
-                foreach (IPackage itemPackage in listEquipmentTemp)
+                foreach (IPackage itemPackage in listPackage)
                 {
                     result = SendData(itemPackage, isPublicDevice, listEquipment, isBroadcast);
                     if (result != PackageResult.SUCCESS)
