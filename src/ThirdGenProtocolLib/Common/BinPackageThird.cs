@@ -95,15 +95,15 @@ namespace ThirdGenProtocolLib.Common
             array[15] = (byte)(sleepTime >> 8);
             array[0x10] = (byte)(block.Timeout);
             array[0x11] = (byte)(block.Timeout >> 8);
-            if (block.AfterTimeout > (byte)0)
+            if (block.AfterTimeout > 0)
             {
                 array[0x12] = (byte)(block.AfterTimeout);
                 array[0x13] = (byte)((block.AfterTimeout >> 8) | 0x80);
             }
             else
             {
-                array[0x12] = (byte)0;
-                array[0x13] = (byte)0;
+                array[0x12] = 0;
+                array[0x13] = 0;
             }
 
 

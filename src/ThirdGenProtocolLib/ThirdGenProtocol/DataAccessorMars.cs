@@ -63,7 +63,7 @@ namespace ThirdGenProtocol
                     AbstractEquipment equipment = SelectedEquipmentManager.Instance.SelectedEquipmentList[0];
                     bool bResult;
                     byte[] returnBytes;
-                    bResult = LCTMarsServerProxy.Instance.ReadData(out returnBytes, param.ScanboardAddr, (int)param.Length, equipment.ControllerCustomName, (byte)equipment.OutputId, (UInt16)equipment.Index, 1500, "", equipment.SenderIndex);
+                    bResult = LCTMarsServerProxy.Instance.ReadData(out returnBytes, param.ScanboardAddr, param.Length, equipment.ControllerCustomName, (byte)equipment.OutputId, (UInt16)equipment.Index, 1500, "", equipment.SenderIndex);
                     if (bResult)
                     {
                         result.State = PackageResult.SUCCESS;
@@ -84,7 +84,7 @@ namespace ThirdGenProtocol
                     }
                     bool bResult;
                     byte[] returnBytes;
-                    bResult = LCTMarsServerProxy.Instance.ReadData(out returnBytes, param.ScanboardAddr, (int)param.Length, Equipment.ControllerCustomName, (byte)Equipment.OutputId, (UInt16)Equipment.Index, 1500, "", Equipment.SenderIndex);
+                    bResult = LCTMarsServerProxy.Instance.ReadData(out returnBytes, param.ScanboardAddr, param.Length, Equipment.ControllerCustomName, (byte)Equipment.OutputId, (UInt16)Equipment.Index, 1500, "", Equipment.SenderIndex);
                     if (bResult)
                     {
                         result.State = PackageResult.SUCCESS;
@@ -437,7 +437,7 @@ namespace ThirdGenProtocol
             }
 
             // 校验CRC
-            UInt16 iCrc = BinPackageThird.CaculateCRC(array, 64, (int)array.Length - 64, 0x5555);
+            UInt16 iCrc = BinPackageThird.CaculateCRC(array, 64, array.Length - 64, 0x5555);
             if (iCrc != ((array[9] << 8) + array[8]))
             {
                 return data;
